@@ -18,10 +18,7 @@ Container Chest(float x, int units)
 	go.AddComponent<Piece>();
 	go.AddComponent<ZNetView>();
 	Container c = go.AddComponent<Container>();
-	if (units > 0)
-	{
-		c.GetInventory().AddItem(new ItemDrop.ItemData { m_shared = wood, m_stack = units });
-	}
+	c.GetInventory().AddItem(new ItemDrop.ItemData { m_shared = wood, m_stack = units });
 	return c;
 }
 

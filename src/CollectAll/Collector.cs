@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ChestShared;
 
-using XpOps = ChestShared.InventoryOps;
-
 namespace CollectAll
 {
 	/// <summary>One chest or other container we may take from.</summary>
@@ -139,7 +137,7 @@ namespace CollectAll
 						}
 						// Room is recomputed for every stack because the target fills as the loop
 						// goes on.
-						int room = XpOps.FreeSpaceFor(target, stack);
+						int room = InventoryOps.FreeSpaceFor(target, stack);
 						if (room <= 0)
 						{
 							// The loop keeps going so that every stack that does not fit is
@@ -147,7 +145,7 @@ namespace CollectAll
 							result.LeftBehind += stack.m_stack;
 							continue;
 						}
-						int moved = XpOps.Transfer(source.Inventory, target, stack, Math.Min(room, stack.m_stack), fail);
+						int moved = InventoryOps.Transfer(source.Inventory, target, stack, Math.Min(room, stack.m_stack), fail);
 						if (moved > 0)
 						{
 							result.Moved += moved;

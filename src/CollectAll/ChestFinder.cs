@@ -12,11 +12,11 @@ namespace CollectAll
 		/// <summary>Container.CheckForChanges reloads a chest whose inventory changed
 		/// behind our back (another player took an item). Without it a chest can
 		/// look as if it still holds the item one moment and not the next.</summary>
-		private static readonly MethodInfo CheckForChanges = typeof(Container).GetMethod("CheckForChanges", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+		private static readonly MethodInfo CheckForChanges = typeof(Container).GetMethod("CheckForChanges", AnyInstance, null, Type.EmptyTypes, null);
 
 		/// <summary>Container's own permission test. Clinging to a chest that has
 		/// since been locked to someone else is not something we may do.</summary>
-		private static readonly MethodInfo CheckAccess = typeof(Container).GetMethod("CheckAccess", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { typeof(long) }, null);
+		private static readonly MethodInfo CheckAccess = typeof(Container).GetMethod("CheckAccess", AnyInstance, null, new Type[] { typeof(long) }, null);
 
 		/// <summary>
 		/// This buffer is shared by every call and cleared first. Only the chosen containers are

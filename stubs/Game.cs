@@ -230,7 +230,6 @@ public class MessageHud : MonoBehaviour
 {
 	public enum MessageType
 	{
-		TopLeft = 1,
 		Center = 2
 	}
 }
